@@ -21,6 +21,8 @@ namespace GGJ2022.Prototype.Example
         public readonly PlayerController player1, player2;
         public readonly EnemyController enemy;
         public readonly List<MaterialItemController> materials = new List<MaterialItemController>();
+        public readonly List<GameObject> radarMarkers = new List<GameObject>();
+        public readonly List<CinemachineVirtualCameraBase> virtualCameras = new List<CinemachineVirtualCameraBase>();
         public readonly GameObject pausePanel, winPanel, gameOverPanel, flashlight, ghost;
         public readonly TextMeshProUGUI timerText;
         public readonly TMP_Dropdown timelimitDropdown, spawnEnemyDropdown;
@@ -29,11 +31,13 @@ namespace GGJ2022.Prototype.Example
 
         private readonly List<GameObject> m_lstWakeOrder = new List<GameObject>();
 
-        public PrototypeScene()
+        /// <param name="bWithManager">False builds the scene without its Global_GameManager.</param>
+        public PrototypeScene(bool bWithManager = true)
         {
             EngineHost.Start(typeof(Global_GameManager).Assembly);
 
-            Add<Global_GameManager>(Root("Global_GameManager", Vector3.zero), ("m_fTimeOut", 300f));
+            if (bWithManager)
+                Add<Global_GameManager>(Root("Global_GameManager", Vector3.zero), ("m_fTimeOut", 300f));
 
             var hCamera = Root("Main Camera", new Vector3(0f, 10f, -10f));
             hCamera.tag = "MainCamera";
@@ -58,13 +62,14 @@ namespace GGJ2022.Prototype.Example
             timelimitDropdown.onValueChanged.AddListener(hOption.OnTimelimitOptionChange);
             spawnEnemyDropdown.onValueChanged.AddListener(hOption.OnSpawnEnemyOptionChange);
 
-            foreach (var vPosition in new[] { new Vector3(3f, 0f, 6f), new Vector3(10f, 0f, 14f), new Vector3(-4f, 0f, 12f) })
+            foreach (var vPosition in new[] { new Vector3(3f, 0f, 6f), new Vector3(9f, 0f, 0f), new Vector3(-3f, 0f, 0f) })
             {
                 var hMaterial = Root("Material" + (materials.Count + 1), vPosition);
                 Add<Rigidbody>(hMaterial);
                 Add<BoxCollider>(hMaterial, ("center", new Vector3(0f, 0.5f, 0f)));
                 Add<NavMeshObstacle>(hMaterial, ("carving", true));
-                materials.Add(Add<MaterialItemController>(hMaterial, ("m_hRadarCanvas", Child(hMaterial, "RadarMarker", Vector3.up * 5f, true))));
+                radarMarkers.Add(Child(hMaterial, "RadarMarker", Vector3.up * 5f, true));
+                materials.Add(Add<MaterialItemController>(hMaterial, ("m_hRadarCanvas", radarMarkers[^1])));
             }
 
             var lstWaypoint = new List<WaypointController>
@@ -172,10 +177,11 @@ namespace GGJ2022.Prototype.Example
             var hCameraStart = Child(hPlayer, "VirtualCameraStart", new Vector3(0f, 3f, -5f), true);
             var hVirtualCamera = Child(hPlayer, "VirtualCamera", new Vector3(0f, 3f, -5f), eUnit == UnitControl.Player1);
             Add<CinemachineCollider>(hVirtualCamera);
+            virtualCameras.Add(Add<CinemachineVirtualCameraBase>(hVirtualCamera));
             var hBody = Add<SkinnedMeshRenderer>(Child(hPlayer, "Body", Vector3.zero, true), ("material", new Material(eUnit + "Body")));
             var hController = Add<PlayerController>(hPlayer, ("m_eUnit", eUnit),
                 ("m_hHoldItemPos", Child(hPlayer, "HoldPoint", new Vector3(0f, 1f, 1f), true).transform),
-                ("m_hMainCMStartPos", hCameraStart.transform), ("m_hMainCM", Add<CinemachineVirtualCameraBase>(hVirtualCamera)),
+                ("m_hMainCMStartPos", hCameraStart.transform), ("m_hMainCM", virtualCameras[^1]),
                 ("m_eMeditateCullingLayer", (LayerMask)(1 << LayerMask.NameToLayer("Meditate"))),
                 ("m_hMeditateMaterial", new Material("Meditate")), ("m_arrBody", new[] { hBody }), ("m_hAnimator", Add<Animator>(hPlayer)));
             Trigger(hPlayer, "FrontTrigger", new Vector3(0f, 1f, 1.5f), new Vector3(1.5f, 2f, 1.5f), hController.OnFrontTriggerEnter, null, hController.OnFrontTriggerExit);
