@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 
 namespace UnityEngine
 {
@@ -122,7 +123,7 @@ namespace UnityEngine
             if (!s_dicMethod.TryGetValue(hKey, out var hMethod))
                 s_dicMethod[hKey] = hMethod = GetType().GetMethod(strMessage, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             try { hMethod?.Invoke(this, arrArg); }
-            catch (TargetInvocationException e) { throw e.InnerException; }
+            catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
         }
     }
 
@@ -191,6 +192,7 @@ namespace UnityEngine
 
         public static void Frame(IEnumerable<KeyCode> keys)
         {
+            // What was destroyed while the scene was built is gone before its first frame.
             FlushDestroy();
             Input.s_setPrevious = Input.s_setHeld;
             Input.s_setHeld = new HashSet<KeyCode>(keys);
