@@ -68,13 +68,13 @@ namespace UnityEngine
         public static Quaternion LookRotation(Vector3 vForward) => LookRotation(vForward, Vector3.up);
     }
 
-    public class Collider : Component
+    public abstract class Collider : Component
     {
         public bool enabled = true;
         public bool isTrigger;
 
         // World-axis bounds, as (min, max).
-        internal virtual (Vector3, Vector3) Bounds() => (transform.position, transform.position);
+        internal abstract (Vector3, Vector3) Bounds();
 
         internal bool Overlaps(Collider hOther)
         {
