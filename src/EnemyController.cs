@@ -216,9 +216,9 @@ namespace GGJ2022.Prototype
 
         private bool CheckReachDestination()
         {
-            // remainingDistance can read 0 before a freshly requested path is computed, which
-            // would count as arrival on the same frame.
-            return m_hNavAgent.remainingDistance <= m_hNavAgent.stoppingDistance;
+            // remainingDistance can read 0 before a freshly requested path is computed, so a
+            // pending path never counts as arrival.
+            return !m_hNavAgent.pathPending && m_hNavAgent.remainingDistance <= m_hNavAgent.stoppingDistance;
         }
 
         #endregion

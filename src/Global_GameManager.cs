@@ -504,14 +504,13 @@ namespace GGJ2022.Prototype
 
         public static void SendMaterial()
         {
-            if(instance == null)
+            if(instance == null || m_hInstance.m_bIsGameEnd)
             {
                 return;
             }
 
             m_hInstance.m_nMaterialItemCount++;
-            // Three deliveries win the game; deliveries after the end keep counting and call
-            // GameWin again.
+            // Three deliveries win the game; deliveries after the end are not counted.
             if(m_hInstance.m_nMaterialItemCount >= 3)
             {
                 GameWin();

@@ -68,11 +68,19 @@ namespace GGJ2022.Prototype
         }
 
         /// <summary>
-        /// Only makes the item pickable again; physics, collider, carving and radar stay off.
+        /// Makes the item pickable again and turns physics, collision, carving and the radar
+        /// marker back on.
         /// </summary>
         public void Drop()
         {
             m_bCanPick = true;
+            m_hRigid.isKinematic = false;
+            m_hCol.enabled = true;
+            m_hNavObstacle.carving = true;
+            if(m_hRadarCanvas)
+            {
+                m_hRadarCanvas.SetActive(true);
+            }
         }
 
         #endregion

@@ -44,6 +44,7 @@ namespace GGJ2022.Prototype
         private bool m_bCrouching = false;
         private bool m_bMeditating = false;
         private int m_nOriginalLayer = 0;
+        private int m_nOriginalCMLayer = 0;
         private int m_nOriginalCullingLayer = 0;
         private LayerMask m_eOriginalCMColAgainst = 0;
 
@@ -179,6 +180,7 @@ namespace GGJ2022.Prototype
                         // here and put back when meditation ends, so each start must pair with one
                         // end.
                         m_nOriginalLayer = this.gameObject.layer;
+                        m_nOriginalCMLayer = m_hMainCM.gameObject.layer;
                         this.gameObject.layer = nLayer;
                         m_hMainCM.gameObject.layer = nLayer;
 
@@ -235,7 +237,7 @@ namespace GGJ2022.Prototype
                     else
                     {
                         this.gameObject.layer = m_nOriginalLayer;
-                        m_hMainCM.gameObject.layer = m_nOriginalLayer;
+                        m_hMainCM.gameObject.layer = m_nOriginalCMLayer;
 
                         int nIdx = 0;
                         foreach (SkinnedMeshRenderer hBody in m_arrBody)

@@ -204,6 +204,7 @@ namespace UnityEngine.AI
         public float speed = 3.5f;
         public float stoppingDistance = 0f;
         public Vector3 destination { get; private set; }
+        public bool pathPending { get; private set; }
         private bool m_bHasPath;
 
         public float remainingDistance => m_bHasPath ? Vector3.Distance(transform.position, destination) : 0f;
@@ -212,12 +213,15 @@ namespace UnityEngine.AI
         {
             destination = vTarget;
             m_bHasPath = true;
+            // The path is found at the agent's next step.
+            pathPending = true;
             return true;
         }
 
         internal void Step()
         {
             if (!m_bHasPath) return;
+            pathPending = false;
             Vector3 vLeft = destination - transform.position;
             float fStep = speed * Time.deltaTime;
             if (vLeft.magnitude <= fStep)
