@@ -379,9 +379,9 @@ namespace GGJ2022.Prototype
             if (m_hAnimator)
             {
                 // Animation speed ignores vertical motion so falling does not read as walking.
-                Vector3 v3MoveVec2 = v3MoveVec;
-                v3MoveVec2.y = 0.0f;
-                float fMoveSpeed = v3MoveVec2.magnitude;
+                Vector3 v3HorizontalMoveVec = v3MoveVec;
+                v3HorizontalMoveVec.y = 0.0f;
+                float fMoveSpeed = v3HorizontalMoveVec.magnitude;
 
                 m_hAnimator.SetFloat("MoveSpeed", fMoveSpeed);
                 m_hAnimator.SetBool("Run", bRun);
